@@ -65,7 +65,7 @@ namespace Quavilor.SecondScreen.Device
             {
                 lock (this)
                 {
-                    if (DeviceWatcher != null && DeviceWatcher.Status == DeviceWatcherStatus.Started)
+                    if (DeviceWatcher != null && (DeviceWatcher.Status == DeviceWatcherStatus.Started || DeviceWatcher.Status == DeviceWatcherStatus.EnumerationCompleted))
                     {
                         DeviceWatcher.Stop();
                     }

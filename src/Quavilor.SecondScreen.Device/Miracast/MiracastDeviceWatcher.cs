@@ -55,6 +55,9 @@ namespace Quavilor.SecondScreen.Device.Miracast
         {
             if (DeviceWatcher != null)
             {
+                DeviceWatcher.Added -= DeviceWatcher_Added;
+                DeviceWatcher.Updated -= DeviceWatcher_Updated;
+                DeviceWatcher.Removed -= DeviceWatcher_Removed;
                 DeviceWatcher.Added += DeviceWatcher_Added;
                 DeviceWatcher.Updated += DeviceWatcher_Updated;
                 DeviceWatcher.Removed += DeviceWatcher_Removed;

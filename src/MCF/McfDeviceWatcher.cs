@@ -93,6 +93,7 @@ namespace Quavilor.SecondScreen.Device.Mcf
             lock (this)
             {
                 McfManager.Current.CheckPackageResponseReceived -= Current_CheckPackageResponseReceived;
+                McfManager.Current.CheckPackageResponseReceived -= SecondScreenPackage_CheckPackageResponseReceived;
 
                 McfManager.Current.DeviceFound -= Current_DeviceFound;
                 McfManager.Current.DeviceDisappeared -= Current_DeviceDisappeared;
@@ -137,6 +138,7 @@ namespace Quavilor.SecondScreen.Device.Mcf
         {
             if (IsOneUIVersionCheckRequired(mcfDevice) == false)
             {
+                UpdateGalaxyTabDevices(new GalaxyTabDevice(mcfDevice.DeviceId) { IsOneUI5OrHigher = true });
                 OnAdded(mcfDevice);
                 return;
             }
@@ -270,8 +272,6 @@ namespace Quavilor.SecondScreen.Device.Mcf
         {
             Diagnostics.Log.Write();
 
-            McfManager.Current.CheckPackageResponseReceived -= Current_CheckPackageResponseReceived;
-
             if (message == null)
             {
                 return;
@@ -313,7 +313,6 @@ namespace Quavilor.SecondScreen.Device.Mcf
         {
             Diagnostics.Log.Write();
 
-            McfManager.Current.CheckPackageResponseReceived -= SecondScreenPackage_CheckPackageResponseReceived;
             if (message == null)
             {
                 return;

@@ -88,7 +88,7 @@ namespace Quavilor.SecondScreen.Device
                     {
                         foreach (var system in collection)
                         {
-                            systemFamily = system.Properties["SystemFamily"].Value.ToString();
+                            systemFamily = system.Properties["SystemFamily"].Value?.ToString();
                             break;
                         }
                     }

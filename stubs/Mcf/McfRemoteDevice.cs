@@ -1,5 +1,6 @@
 // Stand-in for a Galaxy device in MCF range, as the MCF runtime describes it: it answers a CheckPackageRequest from
-// the packages installed on it, keeps every message it receives, and can send the PC a message while the PC advertises.
+// the packages installed on it (at once, or when told to if it answers late), keeps every message it receives, and can
+// send the PC a message while the PC advertises.
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
 
@@ -28,6 +29,22 @@ namespace Quavilor.Mcf
 
         public List<string> ReceivedMessages { get; } = new List<string>();
 
+        /// <summary>
+        /// While true, the device keeps its answers until SendAnswers.
+        /// </summary>
+        public bool AnswersLate { get; set; }
+
+        private readonly List<string> keptAnswers = new List<string>();
+
+        public void SendAnswers()
+        {
+            foreach (string answer in keptAnswers)
+            {
+                McfRuntime.Deliver(this, answer);
+            }
+            keptAnswers.Clear();
+        }
+
         public void Send(string message)
         {
             if (McfRuntime.IsAdvertising)
@@ -48,7 +65,13 @@ namespace Quavilor.Mcf
 
             string package = (string)request["package"];
             Packages.TryGetValue(package, out long version);
-            McfRuntime.Deliver(this, new JsonObject { ["type"] = "CheckPackageResponse", ["package"] = package, ["version"] = version }.ToJsonString());
+            string answer = new JsonObject { ["type"] = "CheckPackageResponse", ["package"] = package, ["version"] = version }.ToJsonString();
+            if (AnswersLate)
+            {
+                keptAnswers.Add(answer);
+                return;
+            }
+            McfRuntime.Deliver(this, answer);
         }
     }
 }

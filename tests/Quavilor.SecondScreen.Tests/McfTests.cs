@@ -68,8 +68,34 @@ namespace Quavilor.SecondScreen.Tests
             Assert.Empty(earlierTablet.ReceivedMessages);
             Assert.Contains(SmartViewPackage, Assert.Single(oneUI5Tablet.ReceivedMessages));
             Assert.Contains(SecondScreenPackage, Assert.Single(phone.ReceivedMessages));
-            Assert.Equal(new[] { "tab-x800-one-ui-5 True False", "phone-s928 True True", "tab-s928-without-package True False" },
+            Assert.Equal(new[] { "tab-x910 True False", "tab-x800-one-ui-5 True False", "phone-s928 True True", "tab-s928-without-package True False" },
                 SecondScreenSettings.GalaxyTabDevices.Select(x => $"{x.DeviceId} {x.IsOneUI5OrHigher} {x.HasSecondScreenPackage}"));
+        }
+
+        [Fact]
+        public void McfDeviceWatcherAddsEveryDeviceWhoseAnswerComesLate()
+        {
+            McfRemoteDevice[] devices =
+            {
+                AddMcfDevice("tab-x800", "Tablet", "SM-X800", SmartViewPackage, 821900000),
+                AddMcfDevice("phone-s928", "Phone", "SM-S928", SecondScreenPackage, 1),
+                AddMcfDevice("tab-x900", "Tablet", "SM-X900", SmartViewPackage, 821900000),
+            };
+            foreach (McfRemoteDevice device in devices)
+            {
+                device.AnswersLate = true;
+            }
+
+            ISecondScreenDeviceWatcher watcher = McfDeviceWatcher.CreateWatcher();
+            List<string> events = Record(watcher);
+            watcher.Start();
+            foreach (McfRemoteDevice device in devices)
+            {
+                device.SendAnswers();
+            }
+            watcher.Stop();
+
+            Assert.Equal(new[] { "Added tab-x800", "Added phone-s928", "Added tab-x900" }, events);
         }
 
         [Fact]
@@ -82,16 +108,19 @@ namespace Quavilor.SecondScreen.Tests
             };
             McfRemoteDevice known = AddMcfDevice("phone-known", "Phone", "SM-S928");
             McfRemoteDevice withoutPackage = AddMcfDevice("phone-known-without-package", "Phone", "SM-S928", SecondScreenPackage, 1);
+            AddMcfDevice("tab-x910", "Tablet", "SM-X910");
 
             ISecondScreenDeviceWatcher watcher = McfDeviceWatcher.CreateWatcher();
             List<string> events = Record(watcher);
             watcher.Start();
             Machine.RenameMcfDevice("phone-known", "Kim's phone");
             Machine.RemoveMcfDevice("phone-known");
+            Machine.RemoveMcfDevice("tab-x910");
             watcher.Stop();
             AddMcfDevice("phone-late", "Phone", "SM-S928", SecondScreenPackage, 1);
 
-            Assert.Equal(new[] { "Added phone-known", "Updated phone-known Kim's phone", "Removed phone-known" }, events);
+            Assert.Equal(new[] { "Added phone-known", "Added tab-x910", "Updated phone-known Kim's phone", "Removed phone-known", "Removed tab-x910" },
+                events);
             Assert.Empty(known.ReceivedMessages);
             Assert.Empty(withoutPackage.ReceivedMessages);
         }

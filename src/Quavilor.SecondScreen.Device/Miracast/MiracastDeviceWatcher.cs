@@ -19,8 +19,8 @@ namespace Quavilor.SecondScreen.Device.Miracast
         ModelNameProperty,              //  device model name
     };
         private const string MiracastSelector = "System.Devices.DevObjectType:=5" +
-                                            "AND System.Devices.Aep.ProtocolId:=\"{0407d24e-53de-4c9a-9ba1-9ced54641188}\"" +
-                                            "AND System.Devices.WiFiDirect.Services:~=\"Miracast\"";
+                                            " AND System.Devices.Aep.ProtocolId:=\"{0407d24e-53de-4c9a-9ba1-9ced54641188}\"" +
+                                            " AND System.Devices.WiFiDirect.Services:~=\"Miracast\"";
 
         private const string InformationElementsProperty = "System.Devices.WiFiDirect.InformationElements";
         private const string ItemNameDisplayProperty = "System.ItemNameDisplay";

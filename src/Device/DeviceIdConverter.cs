@@ -41,8 +41,8 @@ namespace Quavilor.SecondScreen.Device
                 }
 
                 string wifiDirectMacAddress = GetWiFiDirectMacAddress(miracastId);
-                byte[] bluetoothMacAddressBytes = GetMacAddressBytes(wifiDirectMacAddress);
-                return GetMacAddressHashCodeId(bluetoothMacAddressBytes);
+                byte[] wifiDirectMacAddressBytes = GetMacAddressBytes(wifiDirectMacAddress);
+                return GetMacAddressHashCodeId(wifiDirectMacAddressBytes);
             }
             catch (Exception e)
             {
@@ -105,15 +105,15 @@ namespace Quavilor.SecondScreen.Device
 
         private static byte[] GetMacAddressBytes(string macAddress)
         {
-            string[] teardrops = macAddress?.Split(':');
-            byte[] bluetoothMacAddress = new byte[6];
+            string[] octets = macAddress?.Split(':');
+            byte[] macAddressBytes = new byte[6];
 
-            for (int i = 0; i < teardrops?.Length; i++)
+            for (int i = 0; i < octets?.Length; i++)
             {
-                bluetoothMacAddress[i] = Convert.ToByte(teardrops[i], 16);
+                macAddressBytes[i] = Convert.ToByte(octets[i], 16);
             }
 
-            return bluetoothMacAddress;
+            return macAddressBytes;
         }
 
         private static string GetMacAddress(byte[] macAddressBytes)
